@@ -102,7 +102,7 @@ namespace SharpProxy.Tests
         [Fact]
         public void GetEnumKeyValueFindsTheEntryFromAPlainInt()
         {
-            var dictionary = new Dictionary<Color, string> { { Color.Red, "red" }, { Color.Green, "green" } };
+            Dictionary<Color, string> dictionary = new Dictionary<Color, string> { { Color.Red, "red" }, { Color.Green, "green" } };
             IDictionaryProxy proxy = new DictionaryProxy();
             Assert.Equal("green", proxy.GetEnumKeyValue(dictionary, typeof(Color), 1));
         }
@@ -143,7 +143,7 @@ namespace SharpProxy.Tests
         public void CanSvrRedFpGivesTheCheckCodesOnlyWhenTheMethodSaysTrue()
         {
             ISpecialMethodProxy proxy = new SpecialMethodProxy();
-            var canSvrRedFp = typeof(Target).GetMethod("CanSvrRedFp");
+            System.Reflection.MethodInfo canSvrRedFp = typeof(Target).GetMethod("CanSvrRedFp");
             Assert.Equal("0441", proxy.FpManager_CanSvrRedFp(canSvrRedFp, target, "04", "41")["code"]);
             Assert.Null(proxy.FpManager_CanSvrRedFp(canSvrRedFp, target, "", "41"));
         }
