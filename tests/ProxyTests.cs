@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -143,7 +144,7 @@ namespace SharpProxy.Tests
         public void CanSvrRedFpGivesTheCheckCodesOnlyWhenTheMethodSaysTrue()
         {
             ISpecialMethodProxy proxy = new SpecialMethodProxy();
-            System.Reflection.MethodInfo canSvrRedFp = typeof(Target).GetMethod("CanSvrRedFp");
+            MethodInfo canSvrRedFp = typeof(Target).GetMethod("CanSvrRedFp");
             Assert.Equal("0441", proxy.FpManager_CanSvrRedFp(canSvrRedFp, target, "04", "41")["code"]);
             Assert.Null(proxy.FpManager_CanSvrRedFp(canSvrRedFp, target, "", "41"));
         }
