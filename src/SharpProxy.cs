@@ -94,14 +94,12 @@ namespace SharpProxy
             // COM clients cannot pass a decimal directly, so the double is converted here. The
             // cast throws OverflowException for NaN, infinity or magnitudes beyond decimal range,
             // and it keeps only about 15 significant digits.
-            decimal converted = (decimal)value;
-            field.SetValue(obj, converted);
+            field.SetValue(obj, (decimal)value);
         }
 
         public void SetDecimalPropertyValue(PropertyInfo property, object obj, double value)
         {
-            decimal converted = (decimal)value;
-            property.SetValue(obj, converted, null);
+            property.SetValue(obj, (decimal)value, null);
         }
 
         public object InvokeMethod(MethodInfo method, object obj, object[] parameters, int outIndex, out object outParam)
@@ -148,12 +146,9 @@ namespace SharpProxy
 
         public IList NewList(Type typ)
         {
-            Type genericListType = typeof(List<>);
-            Type[] typArgs = { typ };
-
             // This builds List<typ> at runtime so script hosts, which cannot name generic types,
             // can still create typed lists.
-            return (IList)Activator.CreateInstance(genericListType.MakeGenericType(typArgs));
+            return (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(typ));
         }
 
     }
@@ -222,12 +217,9 @@ namespace SharpProxy
 
         public IDictionary NewDictionary(Type typKey, Type typValue)
         {
-            Type genericDictType = typeof(Dictionary<,>);
-            Type[] typArgs = { typKey, typValue };
-
             // This builds Dictionary<typKey,typValue> at runtime for callers that cannot name
             // generic types.
-            return (IDictionary)Activator.CreateInstance(genericDictType.MakeGenericType(typArgs));
+            return (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(typKey, typValue));
         }
 
         public IDictionary GetDictionary(object obj)
