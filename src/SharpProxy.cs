@@ -230,7 +230,7 @@ namespace SharpProxy
         public object GetEnumKeyValue(IDictionary dictionary, Type typKey, int key)
         {
             // The int is boxed as the enum type first, because a Dictionary keyed by an enum does
-            // not match a plain boxed int. A missing key throws KeyNotFoundException.
+            // not match a plain boxed int. A missing key gives null.
             return dictionary[Enum.ToObject(typKey, key)];
         }
     }
